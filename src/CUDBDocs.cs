@@ -837,7 +837,7 @@ namespace AlraTo
 				{
 					DT.Rows.Clear();
 
-					cmd.CommandText					= "SELECT * FROM DOCBODY WHERE DOCNUMBER = ? AND DESCRIPTION = ? ANDQTY!=QTYPREDICT";
+					cmd.CommandText					= "SELECT * FROM DOCBODY WHERE DOCNUMBER = ? AND DESCRIPTION = ? AND QTY!=QTYPREDICT";
 				
 					cmd.Parameters.Add( "DOCNUMBER",					strDocNumber);
 					cmd.Parameters.Add( "DESCRIPTION",					Descr);
