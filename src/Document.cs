@@ -134,12 +134,12 @@ namespace AlraTo
 
 		public CSETTINGSE()
 		{
-			sDocumentsFile = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Documents.db";
-			sWaresFile = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Wares.db";
+			sDocumentsFile = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Documents.db");
+			sWaresFile = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Wares.db");
 			ulMemory = 512;
 			ulBattery = 15;
-			sImportPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Import";
-			sExportPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Export";
+			sImportPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Import");
+			sExportPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Export");
 			bPlace = false;
             sAdmin = "1";
 			bExportDocs = true;
@@ -185,12 +185,12 @@ namespace AlraTo
 		public void Save(string fileName, T t)
 		{
 			XmlSerializer forSave = new XmlSerializer(typeof(T));
-			StreamWriter swr = new StreamWriter(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\" + fileName); forSave.Serialize(swr, t); swr.Close();
+			StreamWriter swr = new StreamWriter(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), fileName)); forSave.Serialize(swr, t); swr.Close();
 		}
 		public T Load(string fileName)
 		{
 			XmlSerializer forLoad = new XmlSerializer(typeof(T));
-			FileStream fs = new FileStream(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\" + fileName, FileMode.Open);
+			FileStream fs = new FileStream(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), fileName), FileMode.Open);
 			T t = new T(); t = (T)forLoad.Deserialize(fs); fs.Close(); return t;
 		}
 	}
