@@ -1,5 +1,4 @@
 using System.Data;
-using System.IO;
 using Xunit;
 
 namespace AlraTo.Tests
