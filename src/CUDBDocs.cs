@@ -628,7 +628,7 @@ namespace AlraTo
 				using (ULCommand cmd		= ConnUL.CreateCommand())
 				{
 
-					cmd.CommandText			= "SELECT SUM(QTY) FROM DOCBODY WHERE DOCNUMBER = ? AND CODE =? AND DESCRIPTION = ?";
+					cmd.CommandText			= "SELECT COALESCE(SUM(QTY), 0) FROM DOCBODY WHERE DOCNUMBER = ? AND CODE =? AND DESCRIPTION = ?";
 					cmd.Parameters.Add( "DOCNUMBER",				D.strDOCNUMBER);
 					cmd.Parameters.Add( "CODE",						D.ulCODE);
 					cmd.Parameters.Add( "DESCRIPTION",				D.strDescr);

@@ -156,6 +156,8 @@ namespace AlraTo.Tests
 			double dTotal = -1;
 			Assert.True(D.SQL_Select_QTYTOTAL(new CDOCBODY { strDOCNUMBER = "D1", ulCODE = "2", strDescr = "inv" }, ref dTotal));
 			Assert.Equal(3, dTotal);
+			Assert.True(D.SQL_Select_QTYTOTAL(new CDOCBODY { strDOCNUMBER = "D1", ulCODE = "9", strDescr = "inv" }, ref dTotal));
+			Assert.Equal(0, dTotal);
 			D.Close();
 		}
 
