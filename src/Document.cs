@@ -191,7 +191,7 @@ namespace AlraTo
 		{
 			XmlSerializer forLoad = new XmlSerializer(typeof(T));
 			FileStream fs = new FileStream(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), fileName), FileMode.Open);
-			T t = new T(); t = (T)forLoad.Deserialize(fs); fs.Close(); return t;
+			T t = new T(); try { t = (T)forLoad.Deserialize(fs); } finally { fs.Close(); } return t;
 		}
 	}
 }
