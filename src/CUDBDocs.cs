@@ -1017,16 +1017,18 @@ namespace AlraTo
 					cmd.CommandText							= "SELECT * FROM PARTHNERS";
 					cmd.Transaction							= TransUL;
 
-					ULDataReader	dr		= cmd.ExecuteReader();
-					
-					while( dr.Read() )
+					using (ULDataReader	dr		= cmd.ExecuteReader())
 					{
+					
+						while( dr.Read() )
+						{
 
-						st.WriteLine(String.Format( "{1}{0}{2}" , strT 
-							, dr["CODE"],dr["NAME"] ) );
+							st.WriteLine(String.Format( "{1}{0}{2}" , strT 
+								, dr["CODE"],dr["NAME"] ) );
 
+						}
+						dr.Close();
 					}
-					dr.Close();
 				}
 			}
 			catch
@@ -1061,21 +1063,23 @@ namespace AlraTo
 					cmd.CommandText							= "SELECT * FROM DOCHEADER WHERE STATUS <> 0";
 					cmd.Transaction							= TransUL;
 
- 					ULDataReader	dr						= cmd.ExecuteReader();
-					
-					while( dr.Read() )
+					using (ULDataReader	dr						= cmd.ExecuteReader())
 					{
-						st.WriteLine     ( 
-							String.Format( "{1}{0}{2}{0}{3}{0}{4}{0}{5}" , strT 
-							                               , dr["DOCNUMBER"]
-														   , dr["CODE"]
-														   , dr["NAME"]
-														   , dr["DESCRIPTION"]
-														   , dr["STATUS"]
-							     ));
+					
+						while( dr.Read() )
+						{
+							st.WriteLine     ( 
+								String.Format( "{1}{0}{2}{0}{3}{0}{4}{0}{5}" , strT 
+								                               , dr["DOCNUMBER"]
+															   , dr["CODE"]
+															   , dr["NAME"]
+															   , dr["DESCRIPTION"]
+															   , dr["STATUS"]
+								     ));
 
+						}
+						dr.Close();
 					}
-					dr.Close();
 				}
 			}
 			catch
@@ -1114,55 +1118,57 @@ namespace AlraTo
 					cmd.CommandText							= "SELECT * FROM DOCBODY ORDER BY DOCNUMBER";
 					cmd.Transaction							= TransUL;
 
- 					ULDataReader	dr						= cmd.ExecuteReader();
-					DataTable		DT1						= new DataTable();
-
-
-					while( dr.Read() )
+					using (ULDataReader	dr						= cmd.ExecuteReader())
 					{
+						DataTable		DT1						= new DataTable();
 
-						using (ULCommand cmd1					= ConnUL.CreateCommand())
+
+						while( dr.Read() )
 						{
-                            DT1 = new DataTable();
-                            cmd1.CommandText = "SELECT * FROM DOCHEADER WHERE STATUS <> 0 and DOCNUMBER = ? and DESCRIPTION = ?";
 
-                            cmd1.Parameters.Add("DOCNUMBER", dr["DOCNUMBER"].ToString());
-                            cmd1.Parameters.Add("DESCRIPTION", dr["DESCRIPTION"].ToString());
-                            cmd1.Transaction = TransUL;
+							using (ULCommand cmd1					= ConnUL.CreateCommand())
+							{
+                                DT1 = new DataTable();
+                                cmd1.CommandText = "SELECT * FROM DOCHEADER WHERE STATUS <> 0 and DOCNUMBER = ? and DESCRIPTION = ?";
 
-                            ULDataAdapter   da   = new ULDataAdapter();
-                            da.SelectCommand = cmd1;
-                            da.Fill(DT1);
+                                cmd1.Parameters.Add("DOCNUMBER", dr["DOCNUMBER"].ToString());
+                                cmd1.Parameters.Add("DESCRIPTION", dr["DESCRIPTION"].ToString());
+                                cmd1.Transaction = TransUL;
 
-                            if (DT1.Rows.Count == 0)
-                            {
-                                continue;
+                                ULDataAdapter   da   = new ULDataAdapter();
+                                da.SelectCommand = cmd1;
+                                da.Fill(DT1);
+
+                                if (DT1.Rows.Count == 0)
+                                {
+                                    continue;
+                                }
                             }
-                        }
 
 
-						CDOCUMENT			D	= new CDOCUMENT();		
-						SQL_Select_DOC( D, dr["DOCNUMBER"].ToString(), dr["DESCRIPTION"].ToString() );
+							CDOCUMENT			D	= new CDOCUMENT();		
+							SQL_Select_DOC( D, dr["DOCNUMBER"].ToString(), dr["DESCRIPTION"].ToString() );
 
-						st.WriteLine( 
-							String.Format( "{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}" 
-							                , strT 
-											, dr["PLACE"]
-											, dr["BARCODE"]
-											, dr["QTY"]
-											, dr["QTYPREDICT"]
-											, D.strDOCNUMBER
-											, D.strCODE
-											, D.strNAME
-											, D.strDESCRIPTION
-											, D.bStatus ? "true" : "false"
-											, dr["ADDCODE"]
-										  ));
+							st.WriteLine( 
+								String.Format( "{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}" 
+								                , strT 
+												, dr["PLACE"]
+												, dr["BARCODE"]
+												, dr["QTY"]
+												, dr["QTYPREDICT"]
+												, D.strDOCNUMBER
+												, D.strCODE
+												, D.strNAME
+												, D.strDESCRIPTION
+												, D.bStatus ? "true" : "false"
+												, dr["ADDCODE"]
+											  ));
 
 
+						}
+
+						dr.Close();
 					}
-
-					dr.Close();
 				}
 			}
 			

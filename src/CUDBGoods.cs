@@ -274,7 +274,7 @@ namespace AlraTo
                 {
                     cmd.CommandText = "SELECT * FROM GOODS WHERE CODE = ?";
                     cmd.Parameters.Add("CODE", ulGoodCode);
-                    ULDataReader DR = cmd.ExecuteReader();
+                    using (ULDataReader DR = cmd.ExecuteReader())
                     while (DR.Read())
                     {
                         int i;
@@ -311,7 +311,7 @@ namespace AlraTo
                 {
                     cmd.CommandText = "SELECT * FROM GOODS WHERE BARCODE = ?";
                     cmd.Parameters.Add("BARCODE", strBarCode);
-                    ULDataReader DR = cmd.ExecuteReader();
+                    using (ULDataReader DR = cmd.ExecuteReader())
                     while (DR.Read())
                     {
                         int i;
@@ -348,7 +348,7 @@ namespace AlraTo
                 {
                     cmd.CommandText = "SELECT * FROM GOODS WHERE BARCODE = ?";
                     cmd.Parameters.Add("BARCODE", strBarCode);
-                    ULDataReader DR = cmd.ExecuteReader();
+                    using (ULDataReader DR = cmd.ExecuteReader())
                     while (DR.Read())
                     {
 
@@ -371,7 +371,7 @@ namespace AlraTo
                 {
                     cmd.CommandText = "SELECT * FROM GOODS WHERE CODE = ?";
                     cmd.Parameters.Add("CODE", strCode);
-                    ULDataReader DR = cmd.ExecuteReader();
+                    using (ULDataReader DR = cmd.ExecuteReader())
                     while (DR.Read())
                     {
 
@@ -399,16 +399,18 @@ namespace AlraTo
                     cmd.CommandText = "SELECT * FROM GOODS";
                     cmd.Transaction = TransUL;
 
-                    ULDataReader DR = cmd.ExecuteReader();
-
-                    ulong Count = 0;
-                    SQL_Select_COUNT("GOODS", ref Count);
-
-                    while (DR.Read())
+                    using (ULDataReader DR = cmd.ExecuteReader())
                     {
-                        SW.WriteLine(string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}", strDelim /*0*/,DR["CODE"] /*1*/, DR["BARCODE"] /*2*/, DR["NAME"] /*3*/, DR["PLACE"] /*4*/, DR["ADDCODE"] /*5*/));
+
+                        ulong Count = 0;
+                        SQL_Select_COUNT("GOODS", ref Count);
+
+                        while (DR.Read())
+                        {
+                            SW.WriteLine(string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}", strDelim /*0*/,DR["CODE"] /*1*/, DR["BARCODE"] /*2*/, DR["NAME"] /*3*/, DR["PLACE"] /*4*/, DR["ADDCODE"] /*5*/));
+                        }
+                        DR.Close();
                     }
-                    DR.Close();
                 }
             }
             catch (Exception ex) { return new CResult(ex.Message, false); }

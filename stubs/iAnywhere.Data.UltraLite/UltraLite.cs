@@ -125,7 +125,7 @@ namespace iAnywhere.Data.UltraLite
 		}
 	}
 
-	public class ULDataReader
+	public class ULDataReader : IDisposable
 	{
 		private readonly SqliteDataReader Reader;
 
@@ -133,6 +133,7 @@ namespace iAnywhere.Data.UltraLite
 		public bool Read() { return Reader.Read(); }
 		public object this[string strName] { get { return Reader[strName]; } }
 		public void Close() { Reader.Close(); }
+		public void Dispose() { Close(); }
 	}
 
 	public class ULDataAdapter
