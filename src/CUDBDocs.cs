@@ -51,7 +51,7 @@ namespace AlraTo
 		}
 
 		/// <summary>
-		/// КРЫТЬ БАЗУ
+		/// ЗАКРЫТЬ БАЗУ
 		/// </summary>
 		public void Close()
 		{
@@ -261,7 +261,7 @@ namespace AlraTo
 		public long SQL_Update_CDOC_B( CDOCBODY D)
 		{
 			
-			long	ulResult	= 0;
+			long	lResult	= 0;
 			try
 			{
 
@@ -280,7 +280,7 @@ namespace AlraTo
 					
 
 					cmd.Transaction			= TransUL;
-					ulResult				= cmd.ExecuteNonQuery();
+					lResult				= cmd.ExecuteNonQuery();
 
 				}
 
@@ -291,7 +291,7 @@ namespace AlraTo
 				MessageBox.Show(E.Message,"",MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 
-			return ulResult;
+			return lResult;
 		}
 
 		/// <summary>
@@ -300,7 +300,7 @@ namespace AlraTo
 		public long SQL_Update_DOCH( CDOCUMENT D)
 		{
 			
-			long	ulResult	= 0;
+			long	lResult	= 0;
 			try
 			{
 
@@ -313,7 +313,7 @@ namespace AlraTo
 					cmd.Parameters.Add( "DESCRIPTION",				D.strDESCRIPTION );
 
 					cmd.Transaction			= TransUL;
-					ulResult				= cmd.ExecuteNonQuery(); 
+					lResult				= cmd.ExecuteNonQuery(); 
 
 				}
 
@@ -324,7 +324,7 @@ namespace AlraTo
 				MessageBox.Show(E.Message,"",MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 
-			return ulResult;
+			return lResult;
 		}
 
 		/// <summary>
@@ -619,7 +619,7 @@ namespace AlraTo
 		/// <summary>
 		/// КОЛИЧЕСТВО ТОВАРА В ДОКУМЕНТЕ
 		/// </summary>
-		public CResult SQL_Select_QTYTOTAL(  CDOCBODY D ,ref double ulQTYTOTAL)
+		public CResult SQL_Select_QTYTOTAL(  CDOCBODY D ,ref double dQTYTOTAL)
 		{
 			DataTable DT					= new DataTable();
 
@@ -637,7 +637,7 @@ namespace AlraTo
 					da.SelectCommand		= cmd;
 					da.Fill( DT ); 
 
-					ulQTYTOTAL				= double.Parse( DT.Rows[0][0].ToString() );
+					dQTYTOTAL				= double.Parse( DT.Rows[0][0].ToString() );
 					
 
 				}
@@ -800,7 +800,7 @@ namespace AlraTo
 		}
 
 		
-		public void SQL_Select_DOCBODY_code(  DataTable DT,string strDocNumber, string Descr, string ulCode)
+		public void SQL_Select_DOCBODY_code(  DataTable DT,string strDocNumber, string Descr, string strCode)
 		{
 			try
 			{
@@ -811,7 +811,7 @@ namespace AlraTo
 					cmd.CommandText					= "SELECT * FROM DOCBODY WHERE DOCNUMBER = ? AND CODE = ? AND DESCRIPTION = ?";
 				
 					cmd.Parameters.Add( "DOCNUMBER",					strDocNumber);
-					cmd.Parameters.Add( "CODE",							ulCode);
+					cmd.Parameters.Add( "CODE",							strCode);
 					cmd.Parameters.Add( "DESCRIPTION",					Descr);
 				
 					ULDataAdapter da				= new ULDataAdapter();

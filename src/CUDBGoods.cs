@@ -224,8 +224,8 @@ namespace AlraTo
             catch (Exception ex) { MessageBox.Show(ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1); }
         }
 
-        //Выборка с условием по коду товару = ulGoodCode для таблицы Заказов
-        public bool SQL_Select_GOOD_code(DataTable DT, string ulGoodCode)
+        //Выборка с условием по коду товару = strGoodCode для таблицы Заказов
+        public bool SQL_Select_GOOD_code(DataTable DT, string strGoodCode)
         {
             try
             {
@@ -233,7 +233,7 @@ namespace AlraTo
                 {
                     DT.Rows.Clear();
                     cmd.CommandText = "SELECT * FROM GOODS WHERE CODE = ?";
-                    cmd.Parameters.Add("CODE", ulGoodCode);
+                    cmd.Parameters.Add("CODE", strGoodCode);
 
                     ULDataAdapter da = new ULDataAdapter();
                     da.SelectCommand = cmd;
@@ -265,15 +265,15 @@ namespace AlraTo
             catch (Exception ex) { MessageBox.Show(ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1); }
             return false;
         }
-        //Выборка с условием по коду товару = ulGoodCode для таблицы документа
-        public bool SQL_Select_GOOD_FORBODY_code(string strDocNumber, DataTable DT, string ulGoodCode, string Desc)
+        //Выборка с условием по коду товару = strGoodCode для таблицы документа
+        public bool SQL_Select_GOOD_FORBODY_code(string strDocNumber, DataTable DT, string strGoodCode, string Desc)
         {
             try
             {
                 using (ULCommand cmd = ConnUL.CreateCommand())
                 {
                     cmd.CommandText = "SELECT * FROM GOODS WHERE CODE = ?";
-                    cmd.Parameters.Add("CODE", ulGoodCode);
+                    cmd.Parameters.Add("CODE", strGoodCode);
                     using (ULDataReader DR = cmd.ExecuteReader())
                     while (DR.Read())
                     {
