@@ -1007,7 +1007,7 @@ namespace AlraTo
 			FileStream			sw		= new FileStream( File, FileMode.Create, FileAccess.Write);
 			StreamWriter		st		= new StreamWriter(sw, Encoding.GetEncoding( (int)enc) );
 
-			string				strT	= 0 == delim ? "\t": ";";
+			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
@@ -1053,7 +1053,7 @@ namespace AlraTo
 			FileStream			sw		= new FileStream( File, FileMode.Create, FileAccess.Write);
 			StreamWriter		st		= new StreamWriter(sw, Encoding.GetEncoding( (int)enc) );
 
-			string				strT	= 0 == delim ? "\t": ";";
+			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
@@ -1107,7 +1107,7 @@ namespace AlraTo
 			st		= new StreamWriter(sw, Encoding.GetEncoding( (int)enc) );
 
 
-			string				strT		= 0 == delim ? "\t": ";";
+			string				strT		= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
@@ -1221,7 +1221,7 @@ namespace AlraTo
 			StreamReader		st		= new StreamReader(sw, Encoding.GetEncoding( (int)enc) );
 
 
-			string				strT	= 0 == delim ? "\t": ";";
+			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
@@ -1293,7 +1293,7 @@ namespace AlraTo
 			FileStream			sw		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
 			StreamReader		st		= new StreamReader(sw, Encoding.GetEncoding( (int)enc) );
 
-			string				strT	= 0 == delim ? "\t": ";";
+			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
@@ -1391,7 +1391,7 @@ namespace AlraTo
 			FileStream			sw		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
 			StreamReader		st		= new StreamReader(sw, Encoding.GetEncoding( (int)enc) );
 
-			string				strT	= 0 == delim ? "\t": ";";
+			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
