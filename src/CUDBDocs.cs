@@ -73,7 +73,7 @@ namespace AlraTo
 				if( File.Exists( DBParams.strDBF ) ) // КОРРЕКТИРУЕМ БД
 				{
 					ConnUL.ConnectionString	= String.Format( "UID={0};PWD={1};dbf={2};cache_size=512K", DBParams.strUID,DBParams.strPWD,DBParams.strDBF );
-					if( ConnUL.State != System.Data.ConnectionState.Open )
+					if( ConnUL.State != ConnectionState.Open )
 					{
 						ConnUL.Open();
 					}
@@ -94,7 +94,7 @@ namespace AlraTo
 					ULDatabaseManager.CreateDatabase( ul_con_param.ToString(), ul_create_param.ToString() );
 
 					ConnUL.ConnectionString					= String.Format( "UID={0};PWD={1};dbf={2};cache_size=512K", DBParams.strUID,DBParams.strPWD,DBParams.strDBF );
-					if( ConnUL.State != System.Data.ConnectionState.Open )
+					if( ConnUL.State != ConnectionState.Open )
 					{
 						ConnUL.Open();
 					}
@@ -599,7 +599,7 @@ namespace AlraTo
 					D.strDOCNUMBER			= DT.Rows[0]["DOCNUMBER"].ToString();
 					D.strCODE				= DT.Rows[0]["CODE"].ToString();
 					D.strNAME				= DT.Rows[0]["NAME"].ToString();
-					D.bStatus				= DT.Rows[0]["STATUS"].ToString() == "True" ? true: false;
+					D.bStatus				= DT.Rows[0]["STATUS"].ToString() == "True";
 					D.strDESCRIPTION		= DT.Rows[0]["DESCRIPTION"].ToString();
 					
 
@@ -1120,7 +1120,7 @@ namespace AlraTo
 
 					using (ULDataReader	dr						= cmd.ExecuteReader())
 					{
-						DataTable		DT1						= new DataTable();
+						DataTable		DT1;
 
 
 						while( dr.Read() )
@@ -1329,7 +1329,6 @@ namespace AlraTo
 
 					using (ULCommand cmd					= ConnUL.CreateCommand())
 					{
-						DT					= new DataTable();
 
 						cmd.CommandText						= "SELECT * FROM DOCHEADER WHERE DOCNUMBER = ? AND DESCRIPTION = ?";
 

@@ -89,7 +89,7 @@ namespace AlraTo
         {
             try
             {
-                ULCommand cmd = new iAnywhere.Data.UltraLite.ULCommand(strCommand, this.ConnUL);
+                ULCommand cmd = new ULCommand(strCommand, this.ConnUL);
                 cmd.Transaction = TransUL;
                 cmd.ExecuteNonQuery();
             }
@@ -328,9 +328,9 @@ namespace AlraTo
                             DRT["NAME"] = DR["NAME"].ToString();
                             DRT["QTY"] = 0;
                             DRT["QTYPREDICT"] = 0;
-                            DRT["PLACE"] = DR["PLACE"].ToString(); ;
+                            DRT["PLACE"] = DR["PLACE"].ToString();
                             DRT["DESCRIPTION"] = Desc;
-                            DRT["ADDCODE"] = DR["ADDCODE"].ToString(); ;
+                            DRT["ADDCODE"] = DR["ADDCODE"].ToString();
                             DT.Rows.Add(DRT);
                         }
                     }
