@@ -1004,8 +1004,8 @@ namespace AlraTo
 		public CResult io_txt_writePersons(string File,txtEncoding enc, txtDelimiter delim )
 		{
 
-			FileStream			sw		= new FileStream( File, FileMode.Create, FileAccess.Write);
-			StreamWriter		st		= new StreamWriter(sw, Encoding.GetEncoding( (int)enc) );
+			FileStream			FS		= new FileStream( File, FileMode.Create, FileAccess.Write);
+			StreamWriter		SW		= new StreamWriter(FS, Encoding.GetEncoding( (int)enc) );
 
 			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
@@ -1023,7 +1023,7 @@ namespace AlraTo
 						while( dr.Read() )
 						{
 
-							st.WriteLine(String.Format( "{1}{0}{2}" , strT 
+							SW.WriteLine(String.Format( "{1}{0}{2}" , strT 
 								, dr["CODE"],dr["NAME"] ) );
 
 						}
@@ -1038,10 +1038,10 @@ namespace AlraTo
 			}
 			finally
 			{
-				st.Flush();
-				sw.Flush();
-				st.Close();
-				sw.Close();
+				SW.Flush();
+				FS.Flush();
+				SW.Close();
+				FS.Close();
 			}	
 
 			return new CResult(); 
@@ -1050,8 +1050,8 @@ namespace AlraTo
 		public CResult io_txt_writeDocH(string File,txtEncoding enc, txtDelimiter delim )
 		{
 
-			FileStream			sw		= new FileStream( File, FileMode.Create, FileAccess.Write);
-			StreamWriter		st		= new StreamWriter(sw, Encoding.GetEncoding( (int)enc) );
+			FileStream			FS		= new FileStream( File, FileMode.Create, FileAccess.Write);
+			StreamWriter		SW		= new StreamWriter(FS, Encoding.GetEncoding( (int)enc) );
 
 			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
@@ -1068,7 +1068,7 @@ namespace AlraTo
 					
 						while( dr.Read() )
 						{
-							st.WriteLine     ( 
+							SW.WriteLine     ( 
 								String.Format( "{1}{0}{2}{0}{3}{0}{4}{0}{5}" , strT 
 								                               , dr["DOCNUMBER"]
 															   , dr["CODE"]
@@ -1089,10 +1089,10 @@ namespace AlraTo
 			}
 			finally
 			{
-				st.Flush();
-				sw.Flush();
-				st.Close();
-				sw.Close();
+				SW.Flush();
+				FS.Flush();
+				SW.Close();
+				FS.Close();
 			}	
 
 			return new CResult(); 
@@ -1100,11 +1100,11 @@ namespace AlraTo
 
 		public CResult io_txt_writeDocB(string File,txtEncoding enc, txtDelimiter delim )
 		{
-			FileStream			sw			= null;
-			StreamWriter		st			= null;
+			FileStream			FS			= null;
+			StreamWriter		SW			= null;
 
-			sw		= new FileStream( File + "documents" +DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv", FileMode.Create, FileAccess.Write);
-			st		= new StreamWriter(sw, Encoding.GetEncoding( (int)enc) );
+			FS		= new FileStream( File + "documents" +DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv", FileMode.Create, FileAccess.Write);
+			SW		= new StreamWriter(FS, Encoding.GetEncoding( (int)enc) );
 
 
 			string				strT		= txtDelimiter.Tabs == delim ? "\t": ";";
@@ -1149,7 +1149,7 @@ namespace AlraTo
 							CDOCUMENT			D	= new CDOCUMENT();		
 							SQL_Select_DOC( D, dr["DOCNUMBER"].ToString(), dr["DESCRIPTION"].ToString() );
 
-							st.WriteLine( 
+							SW.WriteLine( 
 								String.Format( "{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}" 
 								                , strT 
 												, dr["PLACE"]
@@ -1179,22 +1179,22 @@ namespace AlraTo
 			}
 			finally
 			{
-				if(st!=null)
+				if(SW!=null)
 				{
-					st.Flush();
-					st.Close();
+					SW.Flush();
+					SW.Close();
 				}
-				if(sw!=null)
+				if(FS!=null)
 				{
 
 					try
 					{
-						sw.Flush();
+						FS.Flush();
 					}
 					catch{}
 					try
 					{
-						sw.Close();
+						FS.Close();
 					}
 					catch{}
 
@@ -1217,8 +1217,8 @@ namespace AlraTo
 			}
 
 
-			FileStream			sw		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
-			StreamReader		st		= new StreamReader(sw, Encoding.GetEncoding( (int)enc) );
+			FileStream			FS		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
+			StreamReader		SR		= new StreamReader(FS, Encoding.GetEncoding( (int)enc) );
 
 
 			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
@@ -1226,7 +1226,7 @@ namespace AlraTo
 			try
 			{
 				
-				sw.Seek(0, SeekOrigin.Begin );
+				FS.Seek(0, SeekOrigin.Begin );
 
 				string				str_line;
 				string[]			arr_str;
@@ -1236,7 +1236,7 @@ namespace AlraTo
 				SQL_Trancate( "PARTHNERS" );
 
 
-				while( null != ( str_line = st.ReadLine() ) )
+				while( null != ( str_line = SR.ReadLine() ) )
 				{
 					if(str_line.Trim().Length == 0 )
 						continue;
@@ -1271,8 +1271,8 @@ namespace AlraTo
 			}
 			finally
 			{
-				st.Close();
-				sw.Close();
+				SR.Close();
+				FS.Close();
 				SQL_ROLLBACK();
 			}	
 			return new CResult(); 
@@ -1290,15 +1290,15 @@ namespace AlraTo
 			}
 
 
-			FileStream			sw		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
-			StreamReader		st		= new StreamReader(sw, Encoding.GetEncoding( (int)enc) );
+			FileStream			FS		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
+			StreamReader		SR		= new StreamReader(FS, Encoding.GetEncoding( (int)enc) );
 
 			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
 
-				sw.Seek(0, SeekOrigin.Begin );
+				FS.Seek(0, SeekOrigin.Begin );
 
 				string				str_line;
 				string[]			arr_str;
@@ -1306,7 +1306,7 @@ namespace AlraTo
 
 				
 				
-				while( null != ( str_line = st.ReadLine() ) )
+				while( null != ( str_line = SR.ReadLine() ) )
 				{
 
 					if(str_line.Trim().Length == 0 )
@@ -1368,8 +1368,8 @@ namespace AlraTo
 			}
 			finally
 			{
-				st.Close();
-				sw.Close();
+				SR.Close();
+				FS.Close();
 				SQL_ROLLBACK();
 			}	
 
@@ -1387,21 +1387,21 @@ namespace AlraTo
 			}
 
 
-			FileStream			sw		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
-			StreamReader		st		= new StreamReader(sw, Encoding.GetEncoding( (int)enc) );
+			FileStream			FS		= new FileStream( strFile, FileMode.Open, FileAccess.Read);
+			StreamReader		SR		= new StreamReader(FS, Encoding.GetEncoding( (int)enc) );
 
 			string				strT	= txtDelimiter.Tabs == delim ? "\t": ";";
 
 			try
 			{
-				sw.Seek(0, SeekOrigin.Begin );
+				FS.Seek(0, SeekOrigin.Begin );
 
 				string				str_line;
 				string[]			arr_str;
 				CDOCBODY 			CDB		= new CDOCBODY();
 				
 
-				while( null != ( str_line = st.ReadLine() ) )
+				while( null != ( str_line = SR.ReadLine() ) )
 				{
 					if(str_line.Trim().Length == 0 )
 						continue;
@@ -1459,8 +1459,8 @@ namespace AlraTo
 			}
 			finally
 			{
-				st.Close();
-				sw.Close();
+				SR.Close();
+				FS.Close();
 				SQL_ROLLBACK();
 			}	
 			return new CResult(); 
