@@ -151,7 +151,7 @@ namespace AlraTo
 			catch
 				(System.Exception  E )
 			{
-				MessageBox.Show(String.Format("{0}",E.Message),"",MessageBoxButtons.OK,MessageBoxIcon.Warning);
+				MessageBox.Show(E.Message,"",MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 
 		}
@@ -176,7 +176,7 @@ namespace AlraTo
 			catch
 				(System.Exception  E )
 			{
-				MessageBox.Show(String.Format("{0}",E.Message),"",MessageBoxButtons.OK,MessageBoxIcon.Warning);
+				MessageBox.Show(E.Message,"",MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 		}
 		
@@ -551,7 +551,7 @@ namespace AlraTo
 				{
 					DT.Rows.Clear();
 
-					cmd.CommandText			= String.Format("SELECT DOCNUMBER,CODE,DESCRIPTION,NAME,(CASE STATUS WHEN 0 THEN (SELECT '-') ELSE (SELECT '+') END) AS STATUS FROM DOCHEADER ORDER BY STATUS,DOCNUMBER" );
+					cmd.CommandText			= "SELECT DOCNUMBER,CODE,DESCRIPTION,NAME,(CASE STATUS WHEN 0 THEN (SELECT '-') ELSE (SELECT '+') END) AS STATUS FROM DOCHEADER ORDER BY STATUS,DOCNUMBER";
 				
 					ULDataAdapter da		= new ULDataAdapter();
 					da.SelectCommand		= cmd;
@@ -868,7 +868,7 @@ namespace AlraTo
 				{
 					DT.Rows.Clear();
 
-					cmd.CommandText					= String.Format( "SELECT DOCNUMBER,PLACE,CODE,BARCODE,NAME,QTY,QTYPREDICT,ADDCODE,(QTY-QTYPREDICT) as DELTA FROM DOCBODY WHERE DOCNUMBER = ? AND DESCRIPTION = ?");
+					cmd.CommandText					= "SELECT DOCNUMBER,PLACE,CODE,BARCODE,NAME,QTY,QTYPREDICT,ADDCODE,(QTY-QTYPREDICT) as DELTA FROM DOCBODY WHERE DOCNUMBER = ? AND DESCRIPTION = ?";
 				
 					cmd.Parameters.Add( "DOCNUMBER",					strDocNumber);
 					cmd.Parameters.Add( "DESCRIPTION",					strDesc);
@@ -1245,11 +1245,11 @@ namespace AlraTo
 
 					if(arr_str.Length < 2)
 					{
-						return new CResult(String.Format("Неверное количество полей.\nВозможно выбрана неверная кодировка." ), false );
+						return new CResult("Неверное количество полей.\nВозможно выбрана неверная кодировка.", false );
 					}
 
-					CP.strCODE			= arr_str[0].ToString().Trim()	;
-					CP.strNAME			= arr_str[1].ToString().Trim()	;
+					CP.strCODE			= arr_str[0].Trim()	;
+					CP.strNAME			= arr_str[1].Trim()	;
 					CResult R			= sql_insert_CPERSON( CP		) ;
 					
 					if( ! R )
@@ -1316,14 +1316,14 @@ namespace AlraTo
 
 					if(arr_str.Length < 5)
 					{
-						return new CResult(String.Format("Неверное количество полей.\nВозможно выбрана неверная кодировка." ), false );
+						return new CResult("Неверное количество полей.\nВозможно выбрана неверная кодировка.", false );
 					}
 
-					CD.strDOCNUMBER			= arr_str[0].ToString().Trim()	;	
-					CD.strCODE				= arr_str[1].ToString().Trim()	;	
-					CD.strNAME				= arr_str[2].ToString().Trim()		;
-					CD.strDESCRIPTION		= arr_str[3].ToString().Trim()		;
-					CD.bStatus				= arr_str[4].ToString().Trim() == "1"				;
+					CD.strDOCNUMBER			= arr_str[0].Trim()	;	
+					CD.strCODE				= arr_str[1].Trim()	;	
+					CD.strNAME				= arr_str[2].Trim()		;
+					CD.strDESCRIPTION		= arr_str[3].Trim()		;
+					CD.bStatus				= arr_str[4].Trim() == "1"				;
 
 					DataTable DT					= new DataTable();
 
@@ -1410,33 +1410,33 @@ namespace AlraTo
 
 					if(arr_str.Length < 8)
 					{
-						return new CResult(String.Format("Неверное количество полей.\nВозможно выбрана неверная кодировка." ), false );
+						return new CResult("Неверное количество полей.\nВозможно выбрана неверная кодировка.", false );
 					}
 
-					CDB.strDOCNUMBER			= arr_str[0].ToString().Trim()	;	
-					CDB.ulCODE					= arr_str[1].ToString().Trim()	;	
-					CDB.strBARCODE				= arr_str[2].ToString().Trim()		;		
-					CDB.strNAME					= arr_str[3].ToString().Trim()		;	
-					CDB.strPlace				= arr_str[4].ToString().Trim()			;	
+					CDB.strDOCNUMBER			= arr_str[0].Trim()	;	
+					CDB.ulCODE					= arr_str[1].Trim()	;	
+					CDB.strBARCODE				= arr_str[2].Trim()		;		
+					CDB.strNAME					= arr_str[3].Trim()		;	
+					CDB.strPlace				= arr_str[4].Trim()			;	
 					
 					try
 					{
-						CDB.dQTY					= double.Parse(arr_str[5].ToString().Trim() == string.Empty ? "0" : arr_str[5].ToString().Trim()	)	;	
+						CDB.dQTY					= double.Parse(arr_str[5].Trim() == string.Empty ? "0" : arr_str[5].Trim()	)	;	
 					}
 					catch
 					{
-						return new CResult(String.Format("Неверный формат значения поля QTY ={0}", arr_str[5].ToString().Trim() ), false );
+						return new CResult(String.Format("Неверный формат значения поля QTY ={0}", arr_str[5].Trim() ), false );
 					}
 					try
 					{
-						CDB.dQTYPredict				= double.Parse(arr_str[6].ToString().Trim() == string.Empty ? "0" : arr_str[6].ToString().Trim()	)	;
+						CDB.dQTYPredict				= double.Parse(arr_str[6].Trim() == string.Empty ? "0" : arr_str[6].Trim()	)	;
 					}
 					catch
 					{
-						return new CResult(String.Format("Неверный формат значения поля QTYPREDICT ={0}", arr_str[6].ToString().Trim() ), false );
+						return new CResult(String.Format("Неверный формат значения поля QTYPREDICT ={0}", arr_str[6].Trim() ), false );
 					}
-					CDB.strDescr				= arr_str[7].ToString().Trim()			;
-					CDB.strAddCode				= arr_str.Length > 8 ? arr_str[8].ToString().Trim() : string.Empty			;
+					CDB.strDescr				= arr_str[7].Trim()			;
+					CDB.strAddCode				= arr_str.Length > 8 ? arr_str[8].Trim() : string.Empty			;
 
 
 					CResult R				= sql_insert_CDOCB( CDB );

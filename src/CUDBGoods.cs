@@ -436,12 +436,12 @@ namespace AlraTo
                     if (strStr.Trim().Length != 0)
                     {
                         string[] strsStr = strStr.Split(strDelim.ToCharArray());
-                        if (strsStr.Length < 5) return new CResult(string.Format("Неверное количество полей.\nВозможно, выбрана неверная кодировка файла."), false);
-                        G.strBARCODE = strsStr[0].ToString().Trim();
-                        G.strCODE = strsStr[1].ToString().Trim();
-                        G.strNAME = strsStr[2].ToString().Trim();
-                        G.strPLACE = strsStr[3].ToString().Trim();
-                        G.strAddCode = strsStr[4].ToString().Trim();
+                        if (strsStr.Length < 5) return new CResult("Неверное количество полей.\nВозможно, выбрана неверная кодировка файла.", false);
+                        G.strBARCODE = strsStr[0].Trim();
+                        G.strCODE = strsStr[1].Trim();
+                        G.strNAME = strsStr[2].Trim();
+                        G.strPLACE = strsStr[3].Trim();
+                        G.strAddCode = strsStr[4].Trim();
                         if (G.strBARCODE.Trim() != "")
                         {
                             CResult RR = sql_insert_CGOOD(G);
