@@ -521,7 +521,7 @@ namespace AlraTo
 				{
 					DT.Rows.Clear();
 
-					cmd.CommandText			= String.Format( "SELECT CODE,NAME FROM PARTHNERS",Top, StartAt );
+					cmd.CommandText			= "SELECT CODE,NAME FROM PARTHNERS";
 				
 					ULDataAdapter da		= new ULDataAdapter();
 					da.SelectCommand		= cmd;

@@ -401,10 +401,6 @@ namespace AlraTo
 
                     using (ULDataReader DR = cmd.ExecuteReader())
                     {
-
-                        ulong Count = 0;
-                        SQL_Select_COUNT("GOODS", ref Count);
-
                         while (DR.Read())
                         {
                             SW.WriteLine(string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}", strDelim /*0*/,DR["CODE"] /*1*/, DR["BARCODE"] /*2*/, DR["NAME"] /*3*/, DR["PLACE"] /*4*/, DR["ADDCODE"] /*5*/));
