@@ -20,7 +20,7 @@ namespace AlraTo
 
 
 
-		//--------------------------------- SCRITPS FOR CREATE OBJECTS OF DATABASE -----------------------------------/
+		//--------------------------------- SCRIPTS FOR CREATE OBJECTS OF DATABASE -----------------------------------/
 		private string[]	strsCreateTables = new string[] {
 																"CREATE TABLE " +
 																"PARTHNERS( CODE VARCHAR(30), NAME VARCHAR(250), " +

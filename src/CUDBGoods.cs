@@ -135,15 +135,15 @@ namespace AlraTo
             {
                 using (ULCommand cmd = ConnUL.CreateCommand())
                 {
-                    DataTable DS = new DataTable("localTable");
+                    DataTable DT = new DataTable("localTable");
                     if (!IsTableName(strTableName)) throw new ArgumentException("Недопустимое имя таблицы");
                     cmd.CommandText = "SELECT COUNT(*) FROM " + strTableName;
 
                     ULDataAdapter da = new ULDataAdapter();
                     da.SelectCommand = cmd;
-                    da.Fill(DS);
+                    da.Fill(DT);
 
-                    Count = DS.Rows.Count > 0 ? Convert.ToUInt64(DS.Rows[0][0]) : 0;
+                    Count = DT.Rows.Count > 0 ? Convert.ToUInt64(DT.Rows[0][0]) : 0;
                 }
             }
             catch (Exception ex) { MessageBox.Show(ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1); }

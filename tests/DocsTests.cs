@@ -28,7 +28,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void D1_NewFileIsCreatedAndReopenedWithItsRows()
+		public void NewFileIsCreatedAndReopenedWithItsRows()
 		{
 			Assert.Equal(0UL, Count("PARTHNERS"));
 			Assert.Equal(0UL, Count("DOCHEADER"));
@@ -42,7 +42,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void D2_D4_ImportsPartnersHeadersAndLines()
+		public void ImportsPartnersHeadersAndLines()
 		{
 			Import();
 			Assert.Equal(2UL, Count("PARTHNERS"));
@@ -78,7 +78,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void D5_ExportsPartnersDoneHeadersAndTheirLines()
+		public void ExportsPartnersDoneHeadersAndTheirLines()
 		{
 			Import();
 			Assert.True(D.io_txt_writePersons(File("p.out"), txtEncoding.UTF8, txtDelimiter.Semicolon));
@@ -95,7 +95,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void D6_ListsDocumentsAndReadsOneHeader()
+		public void ListsDocumentsAndReadsOneHeader()
 		{
 			Import();
 			DataTable DT = new DataTable();
@@ -119,7 +119,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void D7_ListsPartnersAndFindsOneByCode()
+		public void ListsPartnersAndFindsOneByCode()
 		{
 			Assert.True(D.SQL_Insert_CPERSON(new CPERSON { strCODE = "17", strNAME = "ООО" }));
 			Assert.True(D.SQL_Insert_CPERSON(new CPERSON { strCODE = "18", strNAME = "ИП" }));
@@ -137,7 +137,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void D8_ReadsDocumentLines()
+		public void ReadsDocumentLines()
 		{
 			Import();
 			DataTable DT = new DataTable();
@@ -162,7 +162,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void D9_EditsDocuments()
+		public void EditsDocuments()
 		{
 			Import();
 			Assert.Equal(1, D.SQL_Update_CDOC_B(new CDOCBODY { strDOCNUMBER = "D1", ulCODE = "1", strBARCODE = "460", strDescr = "inv", dQTY = 5, strPlace = "B2" }));

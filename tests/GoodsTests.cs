@@ -24,7 +24,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void G1_NewFileIsCreatedAndReopenedWithItsRows()
+		public void NewFileIsCreatedAndReopenedWithItsRows()
 		{
 			Assert.True(System.IO.File.Exists(File("Wares.db")));
 			Assert.Equal(0UL, Count());
@@ -38,7 +38,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void G2_ImportReplacesGoodsSkipsRepeatsAndFailsWithoutLosingThem()
+		public void ImportReplacesGoodsSkipsRepeatsAndFailsWithoutLosingThem()
 		{
 			Add("9", "999", "");
 			G.SQL_COMMIT(false);
@@ -60,7 +60,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void G3_ExportWritesCodeFirst()
+		public void ExportWritesCodeFirst()
 		{
 			Add("1", "460", "A");
 			Assert.True(G.io_txt_writeGoods(File("out.txt"), txtEncoding.UTF8, txtDelimiter.Tabs));
@@ -69,7 +69,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void G4_FindsByCodeOrBarcodeAndListsAll()
+		public void FindsByCodeOrBarcodeAndListsAll()
 		{
 			Add("1", "460", "A");
 			Add("1", "461", "A");
@@ -88,7 +88,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void G5_AddsEachGoodToTheDocumentLinesOnce()
+		public void AddsEachGoodToTheDocumentLinesOnce()
 		{
 			Add("1", "460", "A");
 			Add("1", "461", "A");
@@ -108,7 +108,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void G6_PlaceCheck()
+		public void PlaceCheck()
 		{
 			Add("1", "460", "A");
 			Add("2", "470", "");
@@ -122,7 +122,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void G7_EditsAreKeptOnCommitAndUndoneOnRollback()
+		public void EditsAreKeptOnCommitAndUndoneOnRollback()
 		{
 			Add("1", "460", "A");
 			Assert.True(G.sql_insert_CGOOD(new CGOOD { strCODE = "1", strBARCODE = "460", strNAME = "again" }));

@@ -10,7 +10,7 @@ namespace AlraTo.Tests
 		private readonly string strDir = Path.GetDirectoryName(typeof(CSETTINGSE).Assembly.Location);
 
 		[Fact]
-		public void S1_SettingsAreSavedAndLoadedBesideTheLibrary()
+		public void SettingsAreSavedAndLoadedBesideTheLibrary()
 		{
 			CSETTINGSE S = new CSETTINGSE();
 			Assert.Equal(Path.Combine(strDir, "Documents.db"), S.sDocumentsFile);
@@ -31,7 +31,7 @@ namespace AlraTo.Tests
 		}
 
 		[Fact]
-		public void S2_LicenceDataIsSavedAndLoaded()
+		public void LicenceDataIsSavedAndLoaded()
 		{
 			new XMLFile<CLIC>().Save(strName, new CLIC { lic = "AB-12" });
 			Assert.Equal("AB-12", new XMLFile<CLIC>().Load(strName).lic);
